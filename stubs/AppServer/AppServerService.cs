@@ -14,9 +14,10 @@ namespace AppServer
 {
     /// <summary>
     /// One instance per session, so the company set by AsignaEmpresa stays with its session.
-    /// Results of the object-typed Midas calls are strings, which Mono's WCF can send back.
+    /// Results of the object-typed Midas calls are strings, which Mono's WCF can send back; Mono
+    /// only sends a fault's own message when exception details are included.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IAppServerService
     {
         private static readonly SqliteConnection db = Open();
@@ -34,13 +35,15 @@ namespace AppServer
 
         /// <summary>
         /// Runs sql with values bound to its ? placeholders in order; names gets the result's
-        /// columns (none for a statement) and affected the rows a statement changed.
+        /// columns (none for a statement) and affected the rows it changed, from total_changes(),
+        /// since the reader's count keeps the last change's for a statement that changes none.
         /// </summary>
         private static List<object[]> Query(string sql, object[] values, out string[] names, out int affected)
         {
             List<object[]> rows = new List<object[]>();
             lock (db)
             {
+                long before = TotalChanges();
                 using (SqliteCommand command = new SqliteCommand(sql, db))
                 {
                     foreach (object value in values)
@@ -56,11 +59,17 @@ namespace AppServer
                             reader.GetValues(row);
                             rows.Add(row);
                         }
-                        affected = reader.RecordsAffected;
                     }
                 }
+                affected = (int)(TotalChanges() - before);
             }
             return rows;
+        }
+
+        private static long TotalChanges()
+        {
+            using (SqliteCommand command = new SqliteCommand("SELECT total_changes()", db))
+                return (long)command.ExecuteScalar();
         }
 
         private static List<object[]> Query(string sql, out string[] names, params object[] values)
