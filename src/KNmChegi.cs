@@ -55,21 +55,24 @@ namespace KNmChegiBD
         #region Metodos Interfaz
         /// <summary>
         /// Stores both values so a reconnect can rebuild the same channel; the previous channel is
-        /// replaced without being closed.
+        /// aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
 
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                (com as System.ServiceModel.IClientChannel).Abort();
             com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
 
         }
 
 
         /// <summary>
-        /// Retries once after reconnecting on CommunicationException or TimeoutException. A second
-        /// failure is not wrapped and reaches the COM caller as a raw .NET exception.
+        /// Retries once after reconnecting on CommunicationException; a second failure is not
+        /// wrapped and reaches the COM caller as a raw .NET exception. A timeout is not retried,
+        /// since the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -98,12 +101,7 @@ namespace KNmChegiBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rs == null)
-                    return DBNull.Value;
-                else
-                    return rs;
+                throw new COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -118,8 +116,7 @@ namespace KNmChegiBD
 
 
         /// <summary>
-        /// Retries once after reconnecting on CommunicationException or TimeoutException, like
-        /// AS_ApplyUpdates.
+        /// Retries once after reconnecting on CommunicationException or TimeoutException.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -522,8 +519,9 @@ namespace KNmChegiBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting on CommunicationException or TimeoutException; the input
-        /// cast is repeated inside each handler because locals from the try block are not in scope.
+        /// Retries once after reconnecting on CommunicationException; the input cast is repeated
+        /// inside the handler because locals from the try block are not in scope. A timeout is not
+        /// retried, since the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -552,13 +550,7 @@ namespace KNmChegiBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] _pDataIN = (object[])pDataIN;
-                object[] _pDataOUT;
-                int rs = com.EjecutarSQL(_pDataIN, out _pDataOUT, out pStError);
-                pDataOUT = _pDataOUT;
-                return rs;
-
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {
@@ -571,8 +563,9 @@ namespace KNmChegiBD
         #region Miembros de IDisposable
 
         /// <summary>
-        /// A faulted WCF channel throws on Close, so it is aborted instead. The cast assumes the
-        /// channel proxy implements IClientChannel, as WCF channel proxies do.
+        /// A faulted WCF channel throws on Close, so it is aborted instead, as is a channel whose
+        /// Close fails. The cast assumes the channel proxy implements IClientChannel, as WCF
+        /// channel proxies do.
         /// </summary>
         public void Dispose()
         {
@@ -582,7 +575,18 @@ namespace KNmChegiBD
                 if ((com as System.ServiceModel.IClientChannel).State == CommunicationState.Faulted)
                     (com as System.ServiceModel.IClientChannel).Abort();
                 else
-                    (com as System.ServiceModel.IClientChannel).Close();
+                    try
+                    {
+                        (com as System.ServiceModel.IClientChannel).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        (com as System.ServiceModel.IClientChannel).Abort();
+                    }
+                    catch (System.TimeoutException)
+                    {
+                        (com as System.ServiceModel.IClientChannel).Abort();
+                    }
             }
         }
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmChegiBD;
@@ -18,11 +19,17 @@ namespace KNmChegiBD.Tests
 
         public ServerFixture()
         {
+            Port = FreePort();
+            Host = AppServer.Program.Start(int.Parse(Port));
+        }
+
+        public static string FreePort()
+        {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            string port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             listener.Stop();
-            Host = AppServer.Program.Start(int.Parse(Port));
+            return port;
         }
 
         public void Dispose()
@@ -43,10 +50,10 @@ namespace KNmChegiBD.Tests
             this.server = server;
         }
 
-        private KNmChegi Login()
+        private KNmChegi Login(string port = null)
         {
             KNmChegi client = new KNmChegi();
-            client.Set_Appserver("localhost", server.Port);
+            client.Set_Appserver("localhost", port ?? server.Port);
             object dataOut;
             string error;
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
@@ -59,6 +66,27 @@ namespace KNmChegiBD.Tests
             string error;
             Assert.Equal(expected, client.EjecutarSQL(new object[] { sql }, out dataOut, out error));
             return (object[])dataOut;
+        }
+
+        /// <summary>
+        /// Runs job with a statement that adds one row to a new table after about a second, from a
+        /// client of a second stand-in whose calls time out after 200 ms. The job must raise the
+        /// timeout and leave one row, where a resent statement adds a second. Mono's server stops
+        /// accepting once such a client goes, so the second stand-in is aborted afterwards.
+        /// </summary>
+        private void AssertTimeoutIsNotResent(string table, Action<KNmChegi, string> job)
+        {
+            KNmChegi reader = Login();
+            Sql(reader, "CREATE TABLE " + table + " (N INTEGER)", 0);
+            string port = ServerFixture.FreePort();
+            ServiceHost host = AppServer.Program.Start(int.Parse(port));
+            KNmChegi client = Login(port);
+            IContextChannel channel = (IContextChannel)typeof(KNmChegi).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(200);
+            Assert.Throws<COMException>(() => job(client, "INSERT INTO " + table + " SELECT count(*) FROM (WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 5000000) SELECT x FROM c)"));
+            Sql(reader, "SELECT N FROM " + table, 1);
+            reader.Dispose();
+            host.Abort();
         }
 
         [Fact]
@@ -88,6 +116,7 @@ namespace KNmChegiBD.Tests
             Assert.Equal(-1, client.EjecutarSQL(new object[] { "SELEC mal" }, out dataOut, out error));
             Assert.Contains("syntax", error);
             client.Dispose();
+            AssertTimeoutIsNotResent("T_LENTO", (timedOut, sql) => timedOut.EjecutarSQL(new object[] { sql }, out dataOut, out error));
         }
 
         [Fact]
@@ -188,6 +217,7 @@ namespace KNmChegiBD.Tests
             Assert.Contains("NADA9", (string)rs);
             Sql(client, "SELECT ID FROM PROV9", 3);
             client.Dispose();
+            AssertTimeoutIsNotResent("PROV9_LENTO", (timedOut, delta) => timedOut.AS_ApplyUpdates("PROV9_LENTO", delta, -1, out errorCount, ref ownerData));
         }
 
         [Fact]
@@ -203,12 +233,15 @@ namespace KNmChegiBD.Tests
         }
 
         [Fact]
-        public void EjecutarSQL_LogsInAgainAfterTheServerRestarts()
+        public void AS_GetRecords_LogsInAgainAfterTheServerRestarts()
         {
             KNmChegi client = Login();
             server.Host.Close();
             server.Host = AppServer.Program.Start(int.Parse(server.Port));
-            Sql(client, "SELECT 1", 1);
+            int recsOut;
+            object parameters = DBNull.Value, ownerData = null;
+            client.AS_GetRecords("SALIDAS", -1, out recsOut, 0, "SELECT 1", ref parameters, ref ownerData);
+            Assert.Equal(1, recsOut);
             client.Dispose();
         }
 
