@@ -11,7 +11,7 @@ namespace KNmChegiBD
     [ComVisible(true)]
     public interface IKNmChegi
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Must be called after Set_Appserver and before the other methods; its input is kept for
         /// automatic re-login.

@@ -27,7 +27,7 @@ namespace KNmChegiBD
         /// </summary>
         private object g_data_in, g_data_out;
         private string g_Txterror;
-        private string g_valueA, g_valueB;
+        private string g_host, g_port;
         /// <summary>
         /// Text appended to timeout and connection errors for methods that do not retry, so the
         /// user sees a prompt to log in again.
@@ -45,7 +45,7 @@ namespace KNmChegiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin swallows communication and timeout errors and returns 0, so a failed
             // reconnect is not raised here and the retried call fails on its own.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -57,14 +57,14 @@ namespace KNmChegiBD
         /// Stores both values so a reconnect can rebuild the same channel; the previous channel is
         /// aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 (com as System.ServiceModel.IClientChannel).Abort();
-            com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel;
 
         }
 

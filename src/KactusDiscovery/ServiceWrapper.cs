@@ -15,12 +15,12 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the server's host name and valueB its port.
+        /// host is the server's name or address and port its TCP port.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmChegiWCF");
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmChegiWCF");
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }
