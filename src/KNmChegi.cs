@@ -319,9 +319,9 @@ namespace KNmChegiBD
             {
                 g_data_in = p_data_in;
                 object[] _p_data_in = (object[])p_data_in;
-                object[] _p_data_outl;
-                int rs = com.ProgramLogin(_p_data_in, out _p_data_outl, out p_txtError);
-                p_data_out = _p_data_outl;
+                object[] _p_data_out;
+                int rs = com.ProgramLogin(_p_data_in, out _p_data_out, out p_txtError);
+                p_data_out = _p_data_out;
                 return rs;
 
             }
