@@ -90,7 +90,7 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -150,14 +150,14 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
                 Params = "";
                 return rs;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
@@ -191,7 +191,7 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, _Data);
@@ -216,7 +216,7 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -241,7 +241,7 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -266,7 +266,7 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -539,7 +539,7 @@ namespace KNmChegiBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] _pDataIN = (object[])pDataIN;
