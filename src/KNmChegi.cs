@@ -318,9 +318,8 @@ namespace KNmChegiBD
             try
             {
                 g_data_in = p_data_in;
-                object[] _p_data_in = (object[])p_data_in;
                 object[] _p_data_out;
-                int rs = com.ProgramLogin(_p_data_in, out _p_data_out, out p_txtError);
+                int rs = com.ProgramLogin((object[])p_data_in, out _p_data_out, out p_txtError);
                 p_data_out = _p_data_out;
                 return rs;
 
@@ -439,9 +438,8 @@ namespace KNmChegiBD
         {
             try
             {
-                object[] _pArrPrograma = (object[])pArrPrograma;
                 object[] _pDataOUT;
-                com.BuscarPathProgramaArreglo(_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
                 pDataOUT = _pDataOUT;
 
             }
@@ -468,9 +466,7 @@ namespace KNmChegiBD
             try
             {
 
-                object[] _pDataIN = (object[])pDataIN;
-                int rs = com.GenerarRMT(_pDataIN);
-                return rs;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException FaultEx)
@@ -496,8 +492,7 @@ namespace KNmChegiBD
             try
             {
 
-                object[] _pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException FaultEx)
@@ -519,18 +514,16 @@ namespace KNmChegiBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting on CommunicationException; the input cast is repeated
-        /// inside the handler because locals from the try block are not in scope. A timeout is not
-        /// retried, since the server may already have run the statement.
+        /// Retries once after reconnecting on CommunicationException. A timeout is not retried,
+        /// since the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             try
             {
 
-                object[] _pDataIN = (object[])pDataIN;
                 object[] _pDataOUT;
-                int rs = com.EjecutarSQL(_pDataIN, out _pDataOUT, out pStError);
+                int rs = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
                 return rs;
 
@@ -542,9 +535,8 @@ namespace KNmChegiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] _pDataIN = (object[])pDataIN;
                 object[] _pDataOUT;
-                int rs = com.EjecutarSQL(_pDataIN, out _pDataOUT, out pStError);
+                int rs = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
                 return rs;
             }
