@@ -129,9 +129,8 @@ namespace KNmChegiBD
             if (Params is System.DBNull)
                 Params = "";
             object[] _Params;
-            // The contract requires object[]; a scalar such as 5 is wrapped as { 5 }. The DBNull
-            // test is always true here because DBNull was replaced above.
-            if (Params is object[] && !(Params is System.DBNull))
+            // The contract requires object[]; a scalar such as 5 is wrapped as { 5 }.
+            if (Params is object[])
                 _Params = (object[])Params;
             else
             {
